@@ -50,6 +50,16 @@ namespace RalleTor.BravoTia.Service
     }
 
     /// <summary>
+    /// Puts SoapPatchExtension on the generated client's methods, so their messages pass through it.
+    /// </summary>
+    [AttributeUsage(AttributeTargets.Method)]
+    public class SoapPatchExtensionAttribute : SoapExtensionAttribute
+    {
+        public override Type ExtensionType { get { return typeof(SoapPatchExtension); } }
+        public override int Priority { get; set; }
+    }
+
+    /// <summary>
     /// Rewrites known replies so the generated client deserialises a GUID string in place of its
     /// typed result.
     /// </summary>
