@@ -108,7 +108,10 @@ namespace RalleTor.BravoTia.Service
                     break;
                 case SoapMessageStage.BeforeDeserialize:
                     MemoryStream tmpStream = new MemoryStream();
-                    Copy(originalStream, tmpStream);
+                    if (SoapPatchExtensionContext.Instance.needInjectFile)
+                        InjectDebugResponse(tmpStream);
+                    else
+                        Copy(originalStream, tmpStream);
                     string responseContent = StreamToStr(tmpStream);
                     LogStream(tmpStream, "BEFORE-" + message.Stage.ToString());
                     Stream fixedResponse = PatchSoapResponseIfNeeded(responseContent);
