@@ -6,6 +6,7 @@ using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Net;
+using System.Security;
 using System.Text;
 using System.Threading;
 using System.Xml;
@@ -69,7 +70,7 @@ namespace VoucherServer
                 {
                     status = 500;
                     reply = Envelope("<SOAP-ENV:Fault><faultcode>SOAP-ENV:Server</faultcode><faultstring>"
-                        + Escape(e.Message) + "</faultstring></SOAP-ENV:Fault>");
+                        + SecurityElement.Escape(e.Message) + "</faultstring></SOAP-ENV:Fault>");
                 }
                 byte[] body = Encoding.UTF8.GetBytes(reply);
                 context.Response.StatusCode = status;
@@ -129,12 +130,7 @@ namespace VoucherServer
 
         private static string Return(string xsdType, string value)
         {
-            return "<return xsi:type=\"" + xsdType + "\">" + Escape(value) + "</return>";
-        }
-
-        private static string Escape(string text)
-        {
-            return System.Security.SecurityElement.Escape(text);
+            return "<return xsi:type=\"" + xsdType + "\">" + SecurityElement.Escape(value) + "</return>";
         }
 
         private static string Envelope(string body)
