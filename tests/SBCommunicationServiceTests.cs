@@ -1,5 +1,6 @@
 using System;
 using System.Configuration;
+using System.Globalization;
 using System.IO;
 using System.Net;
 using System.Net.Sockets;
@@ -99,6 +100,18 @@ namespace RalleTor.Tests
             var withoutCurrency = service.GetVoucherInfo(Token, "VCH-1002");
             Assert.Equal("Spa day", withoutCurrency.title);
             Assert.Null(withoutCurrency.currency);
+
+            // Dot decimals in the reply read the same under a comma-decimal culture.
+            CultureInfo culture = CultureInfo.CurrentCulture;
+            CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+            try
+            {
+                Assert.Equal(4.5f, service.GetVoucherInfo(Token, "VCH-1001").packagingPrice);
+            }
+            finally
+            {
+                CultureInfo.CurrentCulture = culture;
+            }
         }
 
         [Fact]

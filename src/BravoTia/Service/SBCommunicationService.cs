@@ -1,6 +1,7 @@
 using log4net;
 using Newtonsoft.Json;
 using System;
+using System.Globalization;
 using System.Reflection;
 using RalleTor.BravoTia.Model;
 using RalleTor.SvcVoucher;
@@ -75,7 +76,7 @@ namespace RalleTor.BravoTia.Service
                 // Each '//' query searches the whole cached response and takes the first matching
                 // element anywhere in it. A missing element makes InnerText throw, and int, float
                 // and bool.Parse throw FormatException on malformed text. float.Parse reads
-                // numbers in the current culture.
+                // the reply's dot decimals whatever the current culture.
                 ret.id = int.Parse(result.SelectSingleNode("//id").InnerText);
                 ret.reference = result.SelectSingleNode("//ref").InnerText;
                 ret.status = result.SelectSingleNode("//status").InnerText;
@@ -83,30 +84,30 @@ namespace RalleTor.BravoTia.Service
                 ret.rawStatus = result.SelectSingleNode("//rawStatus").InnerText;
                 ret.title = result.SelectSingleNode("//title").InnerText;
                 ret.secondeTitle = result.SelectSingleNode("//secondeTitle").InnerText;
-                ret.unusedAmount = float.Parse(result.SelectSingleNode("//unusedAmount").InnerText);
+                ret.unusedAmount = float.Parse(result.SelectSingleNode("//unusedAmount").InnerText, CultureInfo.InvariantCulture);
                 ret.description = result.SelectSingleNode("//description").InnerText;
                 ret.descriptionOnVoucher = result.SelectSingleNode("//descriptionOnVoucher").InnerText;
-                ret.productCalculatedPrice = float.Parse(result.SelectSingleNode("//productCalculatedPrice").InnerText);
-                ret.productPrice = float.Parse(result.SelectSingleNode("//productPrice").InnerText);
-                ret.productCouponDiscount = float.Parse(result.SelectSingleNode("//productCouponDiscount").InnerText);
-                ret.productCalculatedPrice = float.Parse(result.SelectSingleNode("//productCalculatedPrice").InnerText);
-                ret.initialPrice = float.Parse(result.SelectSingleNode("//initialPrice").InnerText);
-                ret.catalogue_price = float.Parse(result.SelectSingleNode("//catalogue_price").InnerText);
-                ret.initial_price = float.Parse(result.SelectSingleNode("//initial_price").InnerText);
-                ret.optionPrice = float.Parse(result.SelectSingleNode("//optionPrice").InnerText);
-                ret.optionCouponDiscount = float.Parse(result.SelectSingleNode("//optionCouponDiscount").InnerText);
-                ret.optionCalculatedPrice = float.Parse(result.SelectSingleNode("//optionCalculatedPrice").InnerText);
-                ret.option_price = float.Parse(result.SelectSingleNode("//option_price").InnerText);
-                ret.packagingPrice = float.Parse(result.SelectSingleNode("//packagingPrice").InnerText);
+                ret.productCalculatedPrice = float.Parse(result.SelectSingleNode("//productCalculatedPrice").InnerText, CultureInfo.InvariantCulture);
+                ret.productPrice = float.Parse(result.SelectSingleNode("//productPrice").InnerText, CultureInfo.InvariantCulture);
+                ret.productCouponDiscount = float.Parse(result.SelectSingleNode("//productCouponDiscount").InnerText, CultureInfo.InvariantCulture);
+                ret.productCalculatedPrice = float.Parse(result.SelectSingleNode("//productCalculatedPrice").InnerText, CultureInfo.InvariantCulture);
+                ret.initialPrice = float.Parse(result.SelectSingleNode("//initialPrice").InnerText, CultureInfo.InvariantCulture);
+                ret.catalogue_price = float.Parse(result.SelectSingleNode("//catalogue_price").InnerText, CultureInfo.InvariantCulture);
+                ret.initial_price = float.Parse(result.SelectSingleNode("//initial_price").InnerText, CultureInfo.InvariantCulture);
+                ret.optionPrice = float.Parse(result.SelectSingleNode("//optionPrice").InnerText, CultureInfo.InvariantCulture);
+                ret.optionCouponDiscount = float.Parse(result.SelectSingleNode("//optionCouponDiscount").InnerText, CultureInfo.InvariantCulture);
+                ret.optionCalculatedPrice = float.Parse(result.SelectSingleNode("//optionCalculatedPrice").InnerText, CultureInfo.InvariantCulture);
+                ret.option_price = float.Parse(result.SelectSingleNode("//option_price").InnerText, CultureInfo.InvariantCulture);
+                ret.packagingPrice = float.Parse(result.SelectSingleNode("//packagingPrice").InnerText, CultureInfo.InvariantCulture);
                 ret.isPackagingOffered = bool.Parse(result.SelectSingleNode("//isPackagingOffered ").InnerText);
-                ret.packagingCouponDiscount = float.Parse(result.SelectSingleNode("//packagingCouponDiscount").InnerText);
-                ret.packagingCalculatedPrice = float.Parse(result.SelectSingleNode("//packagingCalculatedPrice").InnerText);
-                ret.postage = float.Parse(result.SelectSingleNode("//postage").InnerText);
-                ret.price = float.Parse(result.SelectSingleNode("//price").InnerText);
-                ret.couponDiscount = float.Parse(result.SelectSingleNode("//couponDiscount").InnerText);
-                ret.customerDiscount = float.Parse(result.SelectSingleNode("//customerDiscount").InnerText);
-                ret.calculatedPrice = float.Parse(result.SelectSingleNode("//calculatedPrice").InnerText);
-                ret.discount = float.Parse(result.SelectSingleNode("//discount").InnerText);
+                ret.packagingCouponDiscount = float.Parse(result.SelectSingleNode("//packagingCouponDiscount").InnerText, CultureInfo.InvariantCulture);
+                ret.packagingCalculatedPrice = float.Parse(result.SelectSingleNode("//packagingCalculatedPrice").InnerText, CultureInfo.InvariantCulture);
+                ret.postage = float.Parse(result.SelectSingleNode("//postage").InnerText, CultureInfo.InvariantCulture);
+                ret.price = float.Parse(result.SelectSingleNode("//price").InnerText, CultureInfo.InvariantCulture);
+                ret.couponDiscount = float.Parse(result.SelectSingleNode("//couponDiscount").InnerText, CultureInfo.InvariantCulture);
+                ret.customerDiscount = float.Parse(result.SelectSingleNode("//customerDiscount").InnerText, CultureInfo.InvariantCulture);
+                ret.calculatedPrice = float.Parse(result.SelectSingleNode("//calculatedPrice").InnerText, CultureInfo.InvariantCulture);
+                ret.discount = float.Parse(result.SelectSingleNode("//discount").InnerText, CultureInfo.InvariantCulture);
                 ret.category = result.SelectSingleNode("//category").InnerText;
                 ret.pseRef = result.SelectSingleNode("//pseRef").InnerText;
                 ret.attribute = result.SelectSingleNode("//attribute").InnerText;
