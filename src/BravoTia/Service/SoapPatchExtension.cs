@@ -212,9 +212,11 @@ namespace RalleTor.BravoTia.Service
             }
             catch(Exception e)
             {
-                // Errors are only logged. If loading fails, nothing has been written, and the
-                // returned stream is empty.
+                // The reply is handed on as it came, so the deserializer reports what the service
+                // sent.
                 log.Error(e.ToString());
+                write.Write(responseContent);
+                write.Flush();
             }
             fixedStream.Position = 0;
             return fixedStream;
