@@ -80,7 +80,7 @@ namespace RalleTor.BravoTia.Service
                 ret.id = int.Parse(result.SelectSingleNode("//id").InnerText);
                 ret.reference = result.SelectSingleNode("//ref").InnerText;
                 ret.status = result.SelectSingleNode("//status").InnerText;
-                ret.reserved = bool.Parse(result.SelectSingleNode("//reserved ").InnerText);
+                ret.reserved = bool.Parse(result.SelectSingleNode("//reserved").InnerText);
                 ret.rawStatus = result.SelectSingleNode("//rawStatus").InnerText;
                 ret.title = result.SelectSingleNode("//title").InnerText;
                 ret.secondeTitle = result.SelectSingleNode("//secondeTitle").InnerText;
@@ -99,7 +99,7 @@ namespace RalleTor.BravoTia.Service
                 ret.optionCalculatedPrice = float.Parse(result.SelectSingleNode("//optionCalculatedPrice").InnerText, CultureInfo.InvariantCulture);
                 ret.option_price = float.Parse(result.SelectSingleNode("//option_price").InnerText, CultureInfo.InvariantCulture);
                 ret.packagingPrice = float.Parse(result.SelectSingleNode("//packagingPrice").InnerText, CultureInfo.InvariantCulture);
-                ret.isPackagingOffered = bool.Parse(result.SelectSingleNode("//isPackagingOffered ").InnerText);
+                ret.isPackagingOffered = bool.Parse(result.SelectSingleNode("//isPackagingOffered").InnerText);
                 ret.packagingCouponDiscount = float.Parse(result.SelectSingleNode("//packagingCouponDiscount").InnerText, CultureInfo.InvariantCulture);
                 ret.packagingCalculatedPrice = float.Parse(result.SelectSingleNode("//packagingCalculatedPrice").InnerText, CultureInfo.InvariantCulture);
                 ret.postage = float.Parse(result.SelectSingleNode("//postage").InnerText, CultureInfo.InvariantCulture);
