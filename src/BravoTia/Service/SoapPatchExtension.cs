@@ -248,8 +248,7 @@ namespace RalleTor.BravoTia.Service
             }
             catch (Exception ex)
             {
-                string stageMessage = string.Format("CopyStream failed because: {0}", ex.Message);
-                log.Error(stageMessage, ex);
+                log.Error(string.Format("CopyStream failed because: {0}", ex.Message), ex);
             }
         }
     }
